@@ -1,0 +1,19 @@
+using System;
+using System.Windows.Media;
+
+namespace winBundle.Core
+{
+    public static class FontHelper
+    {
+        public static FontFamily GetRegularFontFamily()
+        {
+            return new FontFamily(new Uri("pack://application:,,,"), "./resources/fonts/regular.ttf#" + SharedData.FONT);
+        }
+
+        public static FontFamily GetMediumFontFamily()
+        {
+            return new FontFamily(new Uri("pack://application:,,,"), "./resources/fonts/medium.ttf#" + SharedData.FONT);
+        }
+        
+    }
+}
