@@ -29,7 +29,7 @@ namespace winBundle.Controllers
             return 0;
         }
 
-        private static bool DownLoadFile()
+        internal static bool DownLoadFile()
         {
             string url = SharedData.REMOTE_ROOT + SharedData.ORGANIZATION + "-" + SharedData.VERSION + ".msi";
             LoggerProvider.Logger.Log("Start downloading setup from " + url + " to " + SharedData.MSI_PATH + ")");

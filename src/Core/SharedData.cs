@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows.Resources;
 using winBundle.resources.i18n;
 using System.Collections.Concurrent;
+using BuildInfo;
 
 namespace winBundle.Core
 {
@@ -28,15 +29,15 @@ namespace winBundle.Core
 
         public static void Init()
         {
-            PRODUCT = "Melratro";
-            PRODUCT_SHORTNAME = "Melratro";
-            VERSION = "1.5.0.1";
-            ORGANIZATION = "Melratro";
-            REMOTE_ROOT = "https://www.cyvovo.example/files/vucc/brands/melratro/bin/";
-            MAIN_COLOR = "#EE6E0A";
-            CONTACT_NUMBER = "0123456789";
-            FONT = "Poppins";
-            TASKS_FOLDER = "Melratro Tasks";
+            PRODUCT = Constants.Product;
+            PRODUCT_SHORTNAME = Constants.ShortName;
+            VERSION = Constants.Version;
+            ORGANIZATION = Constants.Organization;
+            REMOTE_ROOT = Constants.RemoteRoot;
+            MAIN_COLOR = Constants.MainColor;
+            CONTACT_NUMBER = Constants.ClientService;
+            FONT = Constants.Font;
+            TASKS_FOLDER = Constants.ScheduledTasksFolder;
             PACKAGE_NAME = "setup" + PRODUCT_SHORTNAME + ".msi";
             START_TIMESTAMP = DateTime.Now.ToString("yyyyMMddHHmmss");
             MSI_PATH = Path.Combine(Path.GetTempPath(), PRODUCT, START_TIMESTAMP);
