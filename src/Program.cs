@@ -1,6 +1,10 @@
 using System;
+using System.Runtime.CompilerServices;
+using System.Windows;
 using winBundle.Controllers;
 using winBundle.Core;
+using winBundle.MVVM.View;
+using winBundle.MVVM.ViewModel;
 
 namespace winBundle
 {
@@ -17,7 +21,14 @@ namespace winBundle
             {
                 return QuietInstaller.RunQuietInstallation();
             }
-            return 0;
+            return RunWindow();
+        }
+
+        // Kept out of Main and never inlined, so that the quiet start runs where WPF can't be loaded.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static int RunWindow()
+        {
+            return new Application().Run(new MainWindow { DataContext = new InstallViewModel() });
         }
     }
 }
