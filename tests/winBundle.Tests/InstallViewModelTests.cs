@@ -26,10 +26,7 @@ namespace winBundle.Tests
             TestEnvironment.SetPerUserInstall(SharedData.VERSION, appPath);
             try
             {
-                using (new PackageServer(TestEnvironment.MsiSignature))
-                {
-                    Assert.Equal(ButtonAction.OpenPerUserAppAction, RunInstallCommand().ButtonAction);
-                }
+                Assert.Equal(ButtonAction.OpenPerUserAppAction, RunInstallCommand().ButtonAction);
             }
             finally
             {
