@@ -36,10 +36,7 @@ namespace winBundle.Tests
             TestEnvironment.SetPerUserInstall(SharedData.VERSION, appPath);
             try
             {
-                using (new PackageServer(TestEnvironment.MsiSignature))
-                {
-                    Assert.Equal(1, QuietInstaller.RunQuietInstallation());
-                }
+                Assert.Equal(1, QuietInstaller.RunQuietInstallation());
             }
             finally
             {
