@@ -86,8 +86,8 @@ namespace winBundle.Core
                                     processInfo.Process.ProcessName, processInfo.Process.Id, processPath));
                                 processInfo.Process.Kill();
                                 processInfo.Process.WaitForExit();
-                                processInfo.Process.Dispose();
                                 LoggerProvider.Logger.Log(string.Format("Task successfully terminated: {0}", processInfo.Process.Id));
+                                processInfo.Process.Dispose();
                             }
                         }
                         catch (UnauthorizedAccessException ex)

@@ -23,7 +23,7 @@ namespace winBundle.Core
 		{
 			if (File.Exists(appFileName))
 			{
-				Process.Start(appFileName);
+				Process.Start(appFileName)?.Dispose();
 			}
 			else
 			{
@@ -59,11 +59,12 @@ namespace winBundle.Core
 
 		public static bool isSupportedOS()
 		{
-			var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
+			using var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
+			using var collection = searcher.Get();
 
 			// Only the first operating system row is checked. Windows 11 also reports 10.0, so it
 			// passes too.
-			foreach (ManagementObject os in searcher.Get().OfType<ManagementObject>())
+			foreach (ManagementObject os in collection.OfType<ManagementObject>())
 			{
 				return Version.Parse(os["Version"] as string) >= new Version("10.0");
 			}
@@ -111,7 +112,8 @@ namespace winBundle.Core
                 Arguments = argumentsList.Count > 0 ? string.Join(" ", argumentsList) : ""
             };
 
-            new Process { StartInfo = startInfo }.Start();
+            using var process = new Process { StartInfo = startInfo };
+            process.Start();
         }
 
         public static void OpenPerUserApp()

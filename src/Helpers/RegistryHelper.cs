@@ -53,25 +53,25 @@ namespace winBundle.Helpers
              
         public static string GetPerMachineApplicationPath()
         {
-            RegistryKey? key = Registry.LocalMachine.OpenSubKey(_productRegistryPath);
+            using RegistryKey? key = Registry.LocalMachine.OpenSubKey(_productRegistryPath);
             return GetApplicationPath(key);
         }
 
         public static string GetPerUserApplicationPath()
         {
-            RegistryKey? key = Registry.CurrentUser.OpenSubKey(_productRegistryPath);
+            using RegistryKey? key = Registry.CurrentUser.OpenSubKey(_productRegistryPath);
             return GetApplicationPath(key);
         }
 
         public static string GetPerMachineVersion()
         {
-            RegistryKey? key = Registry.LocalMachine.OpenSubKey(_productRegistryPath);
+            using RegistryKey? key = Registry.LocalMachine.OpenSubKey(_productRegistryPath);
             return GetVersion(key);
         }
 
         public static string GetPerUserVersion()
         {
-            RegistryKey? key = Registry.CurrentUser.OpenSubKey(_productRegistryPath);
+            using RegistryKey? key = Registry.CurrentUser.OpenSubKey(_productRegistryPath);
             return GetVersion(key);
         }
 
@@ -79,7 +79,7 @@ namespace winBundle.Helpers
         {
             try
             {
-                using (RegistryKey? key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).OpenSubKey(_uninstallRegistryPath))
+                using (RegistryKey? key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64).OpenSubKey(_uninstallRegistryPath))
                 {
                     if (key == null)
                     {
@@ -91,7 +91,7 @@ namespace winBundle.Helpers
 
                     foreach (string subKeyName in key.GetSubKeyNames())
                     {
-                        RegistryKey? subKey = key.OpenSubKey(subKeyName);
+                        using RegistryKey? subKey = key.OpenSubKey(subKeyName);
                         if (subKey != null)
                         {
                             string displayVersions = GetValue(subKey, _displayVersionValue);

@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using Microsoft.Win32;
 using winBundle.Core;
+using winBundle.Helpers;
 using Xunit;
 
 namespace winBundle.Tests
@@ -30,6 +32,24 @@ namespace winBundle.Tests
             {
                 TestEnvironment.RemovePerUserInstall();
                 File.Delete(appPath);
+            }
+        }
+
+        [Fact]
+        public void PerUserInstallIsFoundInTheCurrentUsersUninstallList()
+        {
+            string uninstallEntry = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\winBundleTest";
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(uninstallEntry))
+            {
+                key.SetValue("DisplayName", SharedData.PRODUCT);
+            }
+            try
+            {
+                Assert.True(RegistryHelper.IsPerUserInstalled());
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(uninstallEntry, false);
             }
         }
 

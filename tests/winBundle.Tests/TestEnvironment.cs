@@ -28,10 +28,7 @@ namespace winBundle.Tests
             LoggerProvider.Initialize(new FileLogger());
         }
 
-        // Written under the very path that RegistryHelper opens, trailing backslash included, and cleared
-        // value by value: Mono's registry caches the keys that RegistryHelper leaves open by that path and
-        // would miss a change made under another spelling or after the key is deleted.
-        private static string ProductKey => @"SOFTWARE\" + SharedData.ORGANIZATION + @"\" + SharedData.PRODUCT + @"\";
+        private static string ProductKey => @"SOFTWARE\" + SharedData.ORGANIZATION + @"\" + SharedData.PRODUCT;
 
         /// <summary>Registers a per-user installation, as the product's own setup does.</summary>
         public static void SetPerUserInstall(string version, string applicationPath)
@@ -45,11 +42,7 @@ namespace winBundle.Tests
 
         public static void RemovePerUserInstall()
         {
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(ProductKey))
-            {
-                key.DeleteValue("UpdateVersion", false);
-                key.DeleteValue("ApplicationPath", false);
-            }
+            Registry.CurrentUser.DeleteSubKeyTree(ProductKey, false);
         }
 
         public void Dispose()
