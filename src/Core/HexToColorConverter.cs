@@ -11,7 +11,7 @@ namespace winBundle.Core
         {
             if (value is string hex)
             {
-                return (SolidColorBrush?)new BrushConverter().ConvertFrom(hex);
+                return new BrushConverter().ConvertFrom(hex);
             }
             return null;
         }

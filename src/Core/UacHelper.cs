@@ -29,7 +29,7 @@ namespace winBundle.Core
 
             try
             {
-                if (!OpenProcessToken(GetCurrentProcess(), 8, out tokenHandle))
+                if (!OpenProcessToken(GetCurrentProcess(), TokenQuery, out tokenHandle))
                 {
                     return false;
                 }
@@ -44,8 +44,7 @@ namespace winBundle.Core
                 {
                     return false;
                 }
-                var r = Marshal.ReadInt32(pTokenElevationType) == (int)TOKEN_ELEVATION_TYPE.TokenElevationTypeFull;
-                return r;
+                return Marshal.ReadInt32(pTokenElevationType) == (int)TOKEN_ELEVATION_TYPE.TokenElevationTypeFull;
             }
             finally
             {
