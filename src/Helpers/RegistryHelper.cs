@@ -15,10 +15,10 @@ namespace winBundle.Helpers
 
         private static string GetValue(RegistryKey subkey, string name)
         {
-            string? displayName = subkey.GetValue(name) as string;
-            if (displayName != null)
+            string? value = subkey.GetValue(name) as string;
+            if (value != null)
             {
-                return displayName;
+                return value;
             }
             return string.Empty;
         }
@@ -29,10 +29,10 @@ namespace winBundle.Helpers
             {
                 return string.Empty;
             }
-            var versionValue = registryKey.GetValue(_applicationPathValue);
-            if (versionValue != null)
+            var applicationPath = registryKey.GetValue(_applicationPathValue);
+            if (applicationPath != null)
             {
-                return versionValue.ToString();
+                return applicationPath.ToString();
             }
             return string.Empty;
         }
@@ -94,11 +94,11 @@ namespace winBundle.Helpers
                         using RegistryKey? subKey = key.OpenSubKey(subKeyName);
                         if (subKey != null)
                         {
-                            string displayVersions = GetValue(subKey, _displayVersionValue);
+                            string displayVersion = GetValue(subKey, _displayVersionValue);
                             string displayNameValue = GetValue(subKey, _displayNameValue);
                             if (displayNameValue == SharedData.PRODUCT)
                             {
-                                LoggerProvider.Logger.Log("Adding version " + displayVersions + " (" + subKeyName + ") in the product list ");
+                                LoggerProvider.Logger.Log("Adding version " + displayVersion + " (" + subKeyName + ") in the product list ");
                                 return true;
                             }
                         }
