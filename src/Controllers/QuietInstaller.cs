@@ -57,8 +57,7 @@ namespace winBundle.Controllers
         private static bool PrepareInstallation()
         {
             LoggerProvider.Logger.Log("Stopping all running processes...");
-            bool stopped = AppManager.StopApp();
-            if (!stopped)
+            if (!AppManager.StopApp())
             {
                 LoggerProvider.Logger.Log("Failed to stop all running processes.");
                 return false;

@@ -128,8 +128,7 @@ namespace winBundle.Core
                 {
                     if (RegistryHelper.IsPerUserInstalled())
                     {
-                        LoggerProvider.Logger.Log("Found per user installed version. Aborting...")
-                            ;
+                        LoggerProvider.Logger.Log("Found per user installed version. Aborting...");
                         return CheckVersionState.ErrorOtherPerUserAlreadyInstalled;
                     }
                     LoggerProvider.Logger.Log("There is no per user version of the application installed.");

@@ -44,17 +44,10 @@ namespace winBundle.Core
 
         public static bool IsMachineInstallation()
         {
-            bool machineInstaller = false;
-
             // Matches "-m" or "-machineInstaller" in any letter case. Any other command line means
             // a per-user install.
-            if (Array.Exists(Environment.GetCommandLineArgs(), arg =>
-                arg.Equals("-m", StringComparison.OrdinalIgnoreCase) || arg.Equals("-machineInstaller", StringComparison.OrdinalIgnoreCase)))
-            {
-                machineInstaller = true;
-            }
-
-            return machineInstaller;
+            return Array.Exists(Environment.GetCommandLineArgs(), arg =>
+                arg.Equals("-m", StringComparison.OrdinalIgnoreCase) || arg.Equals("-machineInstaller", StringComparison.OrdinalIgnoreCase));
         }
 
 		public static bool isSupportedOS()

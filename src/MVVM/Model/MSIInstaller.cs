@@ -22,7 +22,7 @@ namespace winBundle.MVVM.Model
         private bool _moveForward;
         private int _progressPhase;
         private bool _error;
-        public MSIInstaller(InstallViewModel mainVM) : base()
+        public MSIInstaller(InstallViewModel mainVM)
         {
             Progress = 0;
             ProgressBarIsIndeterminate = true;
@@ -139,8 +139,7 @@ namespace winBundle.MVVM.Model
                 Installer.EnableLog(
                     InstallLogModes.FatalExit | InstallLogModes.Error | InstallLogModes.Info |
                     InstallLogModes.PropertyDump | InstallLogModes.ExtraDebug,
-                    Path.Combine(SharedData.GetLogPath(), "msi_" + SharedData.START_TIMESTAMP + ".log"))
-                    ;
+                    Path.Combine(SharedData.GetLogPath(), "msi_" + SharedData.START_TIMESTAMP + ".log"));
 
                 Installer.InstallProduct(Path.Combine(SharedData.MSI_PATH, SharedData.PACKAGE_NAME), null);
             }
