@@ -51,7 +51,7 @@ namespace winBundle.Tests
         }
     }
 
-    /// <summary>Serves the package at SharedData.REMOTE_ROOT on 127.0.0.1; 404 while Package is null.</summary>
+    /// <summary>Serves the package at SharedData.REMOTE_ROOT on 127.0.0.1; 404 when package is null.</summary>
     public sealed class PackageServer : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
